@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+using VisBuildSvr.Interop;
+using System.Runtime.InteropServices;
+
+namespace VisBuildDotNET
+{
+	/// <summary>
+	/// Exposed to COM with a fixed GUID, so the build tool can create this action by class ID.
+	/// Changing the GUID breaks registration.
+	/// </summary>
+	[Guid("5C9CBE0D-2E97-4EE3-9842-64A47151D3D3"), ClassInterface(ClassInterfaceType.AutoDual)]
+	public class MakeVSNetAction : ICustomAction
+	{
+		#region Public interface
+		/// <summary>
+		/// Returns sseDisabled when no config is read. A single resource or assembly-info file gets
+		/// only version and property edits. Anything else is handled as a solution. Any exception
+		/// is logged and reported as failure.
+		/// </summary>
+		public StepStatusEnum BuildStep(Builder builder, IStep step)
+		{
+			try
+			{
+				ConfigData config = InitConfig(builder, step);
+				if (config == null)
+					return StepStatusEnum.sseDisabled;
+			
+				Logger logger = new Logger();
+
+				// A non-null prop means the filename is itself a version-bearing file, so no
+				// solution is opened.
+				IProp prop = PropFactory.Create(config.Filename, config, logger);
+				if (prop != null)
+				{
+					bool logged = false;
+
+					if (config.SetVer || config.IncrVer)
+					{
+						if (prop.SetVersions(builder))
+							logged = true;
+					}	
+
+					if (config.HasProperties && prop.SetProperties(builder))
+							logged = true;
+
+					// Adds a blank log line only if a step wrote log output, which keeps the log
+					// groups apart.
+					if (logged == true)
+						builder.LogMessage("", true);
+					
+					return StepStatusEnum.sseSuccess;
+				}
+				
+				Solution solution = new Solution(config, builder);
+				return solution.Process(builder);
+			}
+			catch (Exception ex)
+			{
+				builder.LogMessage2(ex.Message, LogLevelEnum.levDefault, StepStatusEnum.sseFailure, true);
+			}
+			finally
+			{
+				// The builder and step COM references are released on every path, including
+				// failure. Neither may be used after this method returns.
+				Marshal.ReleaseComObject(builder);
+				Marshal.ReleaseComObject(step);
+			}
+			
+			return StepStatusEnum.sseFailure;
+		}
+		#endregion // Public interface
+
+		#region Private helpers
+		private ConfigData InitConfig(Builder builder, IStep step)
+		{
+			// The version text is read only for the user-chosen selection. Otherwise it stays
+			// empty.
+			int versionSel = (int)step.get_ExpProperty(builder, "VersionSel", (short)VariantType.VT_I4);
+			string version = (versionSel == (int)VersionSel.vsUser ? (string)step.get_ExpProperty(builder, "Version", (short)VariantType.VT_BSTR) : "");
+			
+			int baseAddrSel = (int)step.get_ExpProperty(builder, "BaseSel", (short)VariantType.VT_I4);
+			string baseAddr = (baseAddrSel == (int)BaseAddressSel.baUser ? (string)step.get_ExpProperty(builder, "BaseAddr", (short)VariantType.VT_BSTR) : "");
+			
+			string[] dllProps = new string[ConfigData.MAXPROPS];
+			bool anyProps = false;
+			for (int i = 0; i < ConfigData.MAXPROPS; i++)
+			{
+				// Each slot in dllProps keeps the index of its property. A slot that is switched
+				// off stays null, and later code relies on that to skip it.
+				bool propOn = (bool)step.get_ExpProperty(builder, "PropertyOn" + i, (short)VariantType.VT_BOOL);
+				if (propOn)
+					dllProps[i] = (string)step.get_ExpProperty(builder, "Property" + i, (short)VariantType.VT_BSTR);
+				if (propOn)
+					anyProps = true;
+			}
+
+			// A negative force value is treated the same as its positive, for example -2 becomes
+			// 2.
+			int force = Math.Abs((int)step.get_ExpProperty(builder, "Force", (short)VariantType.VT_I4));
+			
+			return new ConfigData(
+				(string)step.get_ExpProperty(builder, "Filename", (short)VariantType.VT_BSTR),
+				(string)step.get_ExpProperty(builder, "Config", (short)VariantType.VT_BSTR),
+				(bool)step.get_ExpProperty(builder, "NoBuild", (short)VariantType.VT_BOOL),
+				force,
+				(bool)step.get_ExpProperty(builder, "Attr", (short)VariantType.VT_BOOL),
+				baseAddrSel != (int)BaseAddressSel.baNone,
+				baseAddr,
+				(string)step.get_ExpProperty(builder, "Options", (short)VariantType.VT_BSTR),
+				(string)step.get_ExpProperty(builder, "Location", (short)VariantType.VT_BSTR),
+				versionSel == (int)VersionSel.vsConfig,
+				version,
+				versionSel == (int)VersionSel.vsUser,
+				(bool)step.get_ExpProperty(builder, "ProdVer", (short)VariantType.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "FileVer", (short)VariantType.VT_BOOL),
+				anyProps ? dllProps : null,
+				(bool)step.get_ExpProperty(builder, "ShowCmd", (short)VariantType.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "AssemblyVer", (short)VariantType.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "IncrBuildNum", (short)VariantType.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "PostProcess", (short)VariantType.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "ReadOnly", (short)VariantType.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "ParseOutput", (short)VariantType.VT_BOOL),
+				(string)step.get_ExpProperty(builder, "TargDir", (short)VariantType.VT_BSTR),
+				(int)step.get_ExpProperty(builder, "LogLevel", (short)VariantType.VT_I4),
+				(bool)step.get_ExpProperty(builder, "ProjFlag", (short)VariantType.VT_BOOL),
+				(string)step.get_ExpProperty(builder, "MaxCPU", (short)VariantType.VT_BSTR)
+			);
+		}
+		#endregion // Private helpers
+	}
+}
