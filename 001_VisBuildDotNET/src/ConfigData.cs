@@ -9,6 +9,9 @@ namespace VisBuildDotNET
 	/// </summary>
 	internal class ConfigData
 	{
+		// Number of assembly properties (PropertyOn0..7, Property0..7).
+		public const int MAXPROPS = 8;
+
 		#region Construction
 		// Constructor.
 		public ConfigData(string filename, string config, bool noBuild, int buildType, bool attr,

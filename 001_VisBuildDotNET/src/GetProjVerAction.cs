@@ -17,8 +17,8 @@ namespace VisBuildDotNET
             try
 			{
                 string filename = "";
-                if (!builder.ExpandMacros("Filename", (string)step.get_Property("Filename"), ref filename, true))
-                    return Interop.StepStatusEnum.Warning;
+                if (!builder.ExpandMacros("Filename", (string)step["Filename"], ref filename, true))
+                    return Interop.StepStatusEnum.vbldStepStatMacroError;
 				if (!File.Exists(filename))
 					throw new FileNotFoundException("Project file " + filename + " does not exist");
 
@@ -39,7 +39,7 @@ namespace VisBuildDotNET
                 string assVer = proj.GetAssemblyVersion();
 
 				// In case a dedicated message line (in VDPROJ) for this info is required.
-				builder.LogMessage2("Project file " + filename, Interop.LogLevelEnum.Detailed, Interop.StepStatusEnum.None, true);
+				builder.LogMessage2("Project file " + filename, Interop.LogLevelEnum.vbldLogLevelDetailed, Interop.StepStatusEnum.vbldStepStatNone, true);
 				// File version is always logged, even when empty; the other two only when present.
 				builder.LogMessage("File version = " + fileVer, true);
 				if (prodVer.Length > 0)
@@ -48,18 +48,18 @@ namespace VisBuildDotNET
 					builder.LogMessage("Assembly version = " + assVer, true);
 
 				// Add global macros that hold the file, product and assembly versions.
-				builder.App.Macros[Interop.MacroTypeEnum.Global].Add("VSNET_PROJ_VER", fileVer,
+				builder.App.Macros[Interop.MacroTypeEnum.vbldMacroGlobal].Add("VSNET_PROJ_VER", fileVer,
 					"", "The file version of the project for the last VS.NET Get Version action", false);
-				builder.App.Macros[Interop.MacroTypeEnum.Global].Add("VSNET_PROD_VER", prodVer,
+				builder.App.Macros[Interop.MacroTypeEnum.vbldMacroGlobal].Add("VSNET_PROD_VER", prodVer,
 					"", "The product version of the project for the last VS.NET Get Version action", false);
-				builder.App.Macros[Interop.MacroTypeEnum.Global].Add("VSNET_ASSEM_VER", assVer,
+				builder.App.Macros[Interop.MacroTypeEnum.vbldMacroGlobal].Add("VSNET_ASSEM_VER", assVer,
 					"", "The assembly version of the project for the last VS.NET Get Version action", false);
 
-				return(Interop.StepStatusEnum.Success);
+				return(Interop.StepStatusEnum.vbldStepStatSucceeded);
 			}
 			catch (Exception x)
 			{
-				builder.LogMessage2(x.Message, Interop.LogLevelEnum.Mandatory, Interop.StepStatusEnum.Fail, true);
+				builder.LogMessage2(x.Message, Interop.LogLevelEnum.vbldLogLevelError, Interop.StepStatusEnum.vbldStepStatFailed, true);
 			}
 			finally
 			{
@@ -67,7 +67,7 @@ namespace VisBuildDotNET
 				Marshal.ReleaseComObject(builder);
 				Marshal.ReleaseComObject(step);
 			}
-			return(Interop.StepStatusEnum.Fail);
+			return(Interop.StepStatusEnum.vbldStepStatFailed);
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System.Collections.Specialized;
+using VisBuildSvr.Interop;
 
 namespace VisBuildDotNET
 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using VisBuildSvr.Interop;
 using System.Runtime.InteropServices;
+using VariantType = System.Runtime.InteropServices.VarEnum;
 
 namespace VisBuildDotNET
 {
@@ -24,7 +25,7 @@ namespace VisBuildDotNET
 			{
 				ConfigData config = InitConfig(builder, step);
 				if (config == null)
-					return StepStatusEnum.sseDisabled;
+					return StepStatusEnum.vbldStepStatSkipped;
 			
 				Logger logger = new Logger();
 
@@ -49,7 +50,7 @@ namespace VisBuildDotNET
 					if (logged == true)
 						builder.LogMessage("", true);
 					
-					return StepStatusEnum.sseSuccess;
+					return StepStatusEnum.vbldStepStatSucceeded;
 				}
 				
 				Solution solution = new Solution(config, builder);
@@ -57,7 +58,7 @@ namespace VisBuildDotNET
 			}
 			catch (Exception ex)
 			{
-				builder.LogMessage2(ex.Message, LogLevelEnum.levDefault, StepStatusEnum.sseFailure, true);
+				builder.LogMessage2(ex.Message, LogLevelEnum.vbldLogLevelError, StepStatusEnum.vbldStepStatFailed, true);
 			}
 			finally
 			{
@@ -67,7 +68,7 @@ namespace VisBuildDotNET
 				Marshal.ReleaseComObject(step);
 			}
 			
-			return StepStatusEnum.sseFailure;
+			return StepStatusEnum.vbldStepStatFailed;
 		}
 		#endregion // Public interface
 
@@ -129,4 +130,10 @@ namespace VisBuildDotNET
 		}
 		#endregion // Private helpers
 	}
+
+	// The step's version choice: leave, increment, or set the user's Version.
+	internal enum VersionSel { vsNone, vsConfig, vsUser }
+
+	// The step's base address choice: leave, random, or the user's BaseAddr.
+	internal enum BaseAddressSel { baNone, baRandom, baUser }
 }

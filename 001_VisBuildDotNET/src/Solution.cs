@@ -197,7 +197,7 @@ namespace VisBuildDotNET
 											else
 											{
 												builder.LogMessage2("Not loading info for project file '" + projFile + "' (unsupported project type)",
-													LogLevelEnum.vbLogLevelMax, StepStatusEnum.vbStepSucceeded, true);
+													LogLevelEnum.vbldLogLevelDiagnostic, StepStatusEnum.vbldStepStatSucceeded, true);
 											}
 											// go to next project configuration line
 											continue;
@@ -206,8 +206,8 @@ namespace VisBuildDotNET
 										{
 											// report pre-processing error, but continue anyway
 											builder.LogMessage2("Error loading info for project file '" + projFile
-												+ "': " + e.Message, LogLevelEnum.vbLogLevelNormal,
-												StepStatusEnum.vbStepWarning, true);
+												+ "': " + e.Message, LogLevelEnum.vbldLogLevelNormal,
+												StepStatusEnum.vbldStepStatNone, true);
 										}
 									}
 									else
@@ -300,16 +300,16 @@ namespace VisBuildDotNET
 			StepStatusEnum status = PreProcess(builder);
 			// Post-processing can raise version numbers and then rebuild; it is skipped entirely
 			// for upgrades.
-			if(!m_config.NoBuild && status == StepStatusEnum.vbStepSucceeded)
+			if(!m_config.NoBuild && status == StepStatusEnum.vbldStepStatSucceeded)
 			{
 				status = Build(builder, true);
 				if (m_config.BuildType != ConfigData.BuildTypeEnum.Upgrade)
 				{
-					if (status == StepStatusEnum.vbStepSucceeded)
+					if (status == StepStatusEnum.vbldStepStatSucceeded)
 					{
 						status = PostProcess(builder);
 					}
-					else if (status == StepStatusEnum.vbStepFailed && m_config.PostProcess)
+					else if (status == StepStatusEnum.vbldStepStatFailed && m_config.PostProcess)
 					{
 						// post-process even if build failed
 						PostProcess(builder);
@@ -338,7 +338,7 @@ namespace VisBuildDotNET
 						project.PreProcess(builder);
 						if(builder != null && builder.Status == BuildStatusEnum.vbBuildStatusCancelled)
 						{
-							return StepStatusEnum.vbStepCancelled;
+							return StepStatusEnum.vbldStepStatAborted;
 						}
 					}
 					catch(Exception e)
@@ -346,16 +346,16 @@ namespace VisBuildDotNET
 						if (builder != null)
 						{
 							builder.LogMessage2("Error pre-processing project file '" + project.GetFilename()
-								+ "': " + e.Message, LogLevelEnum.vbLogLevelMin,
-								StepStatusEnum.vbStepFailed, true);
+								+ "': " + e.Message, LogLevelEnum.vbldLogLevelError,
+								StepStatusEnum.vbldStepStatFailed, true);
 						}
 						// The first failing project stops pre-processing, and the build is not
 						// started.
-						return StepStatusEnum.vbStepFailed;	// stop trying to pre-process project files
+						return StepStatusEnum.vbldStepStatFailed;	// stop trying to pre-process project files
 					}
 				}
 			}
-			return StepStatusEnum.vbStepSucceeded;
+			return StepStatusEnum.vbldStepStatSucceeded;
 		}
 
 		private StepStatusEnum Build(Builder builder, bool useForceFlag)
@@ -386,12 +386,12 @@ namespace VisBuildDotNET
 						m_solCfgs[i], builtConfigs);
 					// Configurations are built in order, and the first non-success result ends the
 					// loop and is returned.
-					if (status != StepStatusEnum.vbStepSucceeded)
+					if (status != StepStatusEnum.vbldStepStatSucceeded)
 					{
 						return status;
 					}
 				}
-				return StepStatusEnum.vbStepSucceeded;
+				return StepStatusEnum.vbldStepStatSucceeded;
 			}
 		}
 
@@ -623,7 +623,7 @@ namespace VisBuildDotNET
 			// don't perform build if configuration has already been performed
 			if (builtConfigs.IndexOf(config) >= 0)
 			{
-				return StepStatusEnum.vbStepSucceeded;
+				return StepStatusEnum.vbldStepStatSucceeded;
 			}
 			builtConfigs.Add(config);
 
@@ -647,14 +647,14 @@ namespace VisBuildDotNET
 				// Only the exit status and the captured output come back from this call; without a
 				// builder nothing runs and success is assumed.
 				status = builder.RunProgramEx(cmd, "", ref pid,
-				OutputLocEnum.vbStandardOutput, "", false, false, true, "0",
-				RedirectInputEnum.vbRedirectInputIdle, "", true, true, ref output);
+				OutputLocEnum.vbldOutputStdout, "", false, false, true, "0",
+				RedirectInputEnum.vbldRedirInputNone, "", true, true, ref output);
 			}
 			else
 			{
-				status = StepStatusEnum.vbStepSucceeded;
+				status = StepStatusEnum.vbldStepStatSucceeded;
 			}
-			if (compiler == BuildCompiler.DevEnv && status == StepStatusEnum.vbStepSucceeded
+			if (compiler == BuildCompiler.DevEnv && status == StepStatusEnum.vbldStepStatSucceeded
 				&& m_config.ParseOutput && output != null)
 			{
 				// check output line after build for number of failures
@@ -663,7 +663,7 @@ namespace VisBuildDotNET
 				// taken as a failed build even when the exit status succeeded.
 				if (line.Length > 0 && line.IndexOf(", 0 failed,") < 0)
 				{
-					status = StepStatusEnum.vbStepFailed;
+					status = StepStatusEnum.vbldStepStatFailed;
 				}
 			}
 			return status;
@@ -690,15 +690,15 @@ namespace VisBuildDotNET
 						}
 						if(builder.Status == BuildStatusEnum.vbBuildStatusCancelled)
 						{
-							return StepStatusEnum.vbStepCancelled;
+							return StepStatusEnum.vbldStepStatAborted;
 						}
 					}
 					catch(Exception e)
 					{
 						builder.LogMessage2("Error post-processing project file '" + project.GetFilename()
-							+ "': " + e.Message, LogLevelEnum.vbLogLevelMin,
-							StepStatusEnum.vbStepFailed, true);
-						return StepStatusEnum.vbStepFailed;	// stop post-processing project files
+							+ "': " + e.Message, LogLevelEnum.vbldLogLevelError,
+							StepStatusEnum.vbldStepStatFailed, true);
+						return StepStatusEnum.vbldStepStatFailed;	// stop post-processing project files
 					}
 				}
 				// A rebuild is needed only when some project reported a change; it uses
@@ -709,7 +709,7 @@ namespace VisBuildDotNET
 					return Build(builder, false);
 				}
 			}
-			return StepStatusEnum.vbStepSucceeded;
+			return StepStatusEnum.vbldStepStatSucceeded;
 		}
 
 		private string CompilerExe(bool forceDevEnv, Builder builder)

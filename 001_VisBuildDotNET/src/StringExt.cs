@@ -7,7 +7,7 @@ namespace VisBuildDotNET
 	{
 		// Increment the last (or, if requested, the build) number of a version such as 1.0.0.0 or 1,0,0,0.
 		// The version is returned unchanged if the number to increment is not numeric.
-		public static string IncrVer(string ver, bool incrBuildNum)
+		public static string IncrVer(this string ver, bool incrBuildNum)
 		{
 			char sep = ver.IndexOf(',') >= 0 ? ',' : '.';
 			string[] parts = ver.Split('.', ',');

@@ -42,16 +42,16 @@ namespace VisBuildDotNET
 		protected override bool SetTargetDir(Builder builder)
 		{
 			builder.LogMessage2("Not setting output directory (Setup " +
-				"projects not supported)...", LogLevelEnum.vbldLogNormal,
-				StepStatusEnum.vbldStepStatNotBuilt, false);
+				"projects not supported)...", LogLevelEnum.vbldLogLevelNormal,
+				StepStatusEnum.vbldStepStatSkipped, false);
 			return false;
 		}
 
 		protected override void SetBaseAddr(Builder builder)
 		{
 			builder.LogMessage2("Not setting base address (Setup " +
-				"projects not supported)...", LogLevelEnum.vbldLogNormal,
-				StepStatusEnum.vbldStepStatNotBuilt, false);
+				"projects not supported)...", LogLevelEnum.vbldLogLevelNormal,
+				StepStatusEnum.vbldStepStatSkipped, false);
 		}
 
 		public override string GetFileVersion()

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-[assembly: ImportedTypeLib("VisBuildSvr.olb")]
+[assembly: ImportedFromTypeLib("VisBuildSvr.olb")]
 [assembly: Guid("FED4C3DB-781D-4F38-88EF-9CD73E020E13")]
 namespace VisBuildSvr.Interop
 {
