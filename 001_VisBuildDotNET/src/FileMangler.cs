@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace VisBuildDotNET
@@ -35,6 +36,13 @@ namespace VisBuildDotNET
                     StreamReader sniffer = new StreamReader(fi, Encoding.Default);
                     sniffer.Read(new char[1024], 0, Math.Min(Math.Abs((int) fi.Length), 1024));
                     inEncoding = sniffer.CurrentEncoding;
+                    // A file without a byte-order mark is written without one, even where the
+                    // default encoding is UTF-8 with a mark (Mono).
+                    byte[] mark = new byte[inEncoding.GetPreamble().Length];
+                    fi.Seek(0, SeekOrigin.Begin);
+                    fi.Read(mark, 0, mark.Length);
+                    if (!mark.SequenceEqual(inEncoding.GetPreamble()))
+                        inEncoding = new UTF8Encoding(false);
                     fi.Seek(0, SeekOrigin.Begin);
                 }
 
