@@ -44,6 +44,17 @@ namespace VisBuildDotNET.Tests
 		}
 
 		[Fact]
+		public void SdkProjectWritesOnlyThePropertiesSwitchedOn()
+		{
+			string proj = Path.Combine(Run.Folder(), "W.csproj");
+			File.WriteAllText(proj, "<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup>\n    <TargetFramework>net8.0</TargetFramework>\n" +
+				"    <Product>Widget</Product>\n    <Company>Old</Company>\n  </PropertyGroup>\n</Project>");
+			Assert.Equal(0, Run.Step(out string log, "MakeVSNetAction", "Filename=" + proj, "NoBuild=1", "PropertyOn1=1", "Property1=Acme"));
+			Assert.Equal("<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup>\n    <TargetFramework>net8.0</TargetFramework>\n" +
+				"    <Product>Widget</Product>\n    <Company>Acme</Company>\n  </PropertyGroup>\n</Project>", File.ReadAllText(proj).Replace("\r", ""));
+		}
+
+		[Fact]
 		public void VCProjectSetsLinkerBaseAddressesAndFindsTargetsAndResources()
 		{
 			string dir = Run.Folder();

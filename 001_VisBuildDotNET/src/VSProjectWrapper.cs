@@ -132,6 +132,8 @@ namespace VisBuildDotNET
 					for (int i = 0; i < m_config.Properties.Length; ++i)
 					{
 						string propVal = m_config.Properties[i];
+						if (propVal == null)
+							continue;
 						// AI_PROP_KEY is indexed in step with m_config.Properties, so Properties
 						// must not hold more entries than the eight keys.
 						XmlNode nodeProp = nodeProjGroup.SelectSingleNode(AI_PROP_KEY[i]);
