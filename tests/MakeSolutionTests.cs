@@ -111,6 +111,16 @@ namespace VisBuildDotNET.Tests
 		}
 
 		[Fact]
+		public void DevenvFailuresInItsSummaryFailTheStepOnlyWhenOutputIsParsed()
+		{
+			string dir = Run.Folder();
+			string sln = Solution(dir);
+			string devenv = Compiler(dir, "devenv.com", "echo '========== Build: 0 succeeded, 1 failed, 0 skipped =========='");
+			Assert.Equal(1, Run.Step(out string log, "MakeVSNetAction", "Filename=" + sln, "Config=Debug.*", devenv, "ParseOutput=1"));
+			Assert.Equal(0, Run.Step(out log, "MakeVSNetAction", "Filename=" + sln, "Config=Debug.*", devenv));
+		}
+
+		[Fact]
 		public void FailsOnUnmatchedConfigsUnknownOrMissingFilesAndNoCompiler()
 		{
 			string dir = Run.Folder();
