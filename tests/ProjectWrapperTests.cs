@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace VisBuildDotNET.Tests
@@ -52,6 +54,37 @@ namespace VisBuildDotNET.Tests
 			Assert.Equal(0, Run.Step(out string log, "MakeVSNetAction", "Filename=" + proj, "NoBuild=1", "PropertyOn1=1", "Property1=Acme"));
 			Assert.Equal("<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup>\n    <TargetFramework>net8.0</TargetFramework>\n" +
 				"    <Product>Widget</Product>\n    <Company>Acme</Company>\n  </PropertyGroup>\n</Project>", File.ReadAllText(proj).Replace("\r", ""));
+		}
+
+		[Fact]
+		public async Task SdkProjectExpandsASelfReferencingMacroAndRewritesTheOutputPathOfTheMatchingConfiguration()
+		{
+			string dir = Run.Folder();
+			string proj = Path.Combine(dir, "W.csproj");
+			File.WriteAllText(proj, "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><TargetFramework>net8.0</TargetFramework></PropertyGroup>\n" +
+				"<PropertyGroup Condition=\"$(Configuration)==Debug\"><Optimize>false</Optimize></PropertyGroup>\n" +
+				"<PropertyGroup Condition=\" '$(Configuration)|$(Platform)' == 'Release|AnyCPU' \"><OutputPath>$(VBLD_SELF)</OutputPath></PropertyGroup></Project>");
+			Environment.SetEnvironmentVariable("VBLD_SELF", "$(VBLD_SELF)x");
+			string target = ReadOnlyTarget(dir, "$(VBLD_SELF)x/net8.0/W.dll");
+			var run = Task.Run(() => Run.Step(out string _, "MakeVSNetAction", "Filename=" + proj, "Config=Release.*", "NoBuild=1", "Attr=1"));
+			Assert.Same(run, await Task.WhenAny(run, Task.Delay(30000)));
+			Assert.Equal(0, await run);
+			Assert.False(IsReadOnly(target));
+			Assert.Equal(0, Run.Step(out string log, "MakeVSNetAction", "Filename=" + proj, "Config=Release.*", "NoBuild=1", "TargDir=out\\"));
+			Assert.Contains("Updating output directory for Release|AnyCPU configuration...", log);
+			Assert.Contains("<OutputPath>out\\</OutputPath>", File.ReadAllText(proj));
+		}
+
+		[Fact]
+		public void VCProjectSetsTheOutputDirectoryOfAConfigurationThatInheritsIt()
+		{
+			string dir = Run.Folder();
+			string proj = Path.Combine(dir, "Tool.vcproj");
+			File.WriteAllText(proj, "<VisualStudioProject ProjectType=\"Visual C++\" Version=\"8.00\" Name=\"Tool\"><Configurations>\n" +
+				"<Configuration Name=\"Release|Win32\" InheritedPropertySheets=\"Out.vsprops\" ConfigurationType=\"1\"/></Configurations><Files/></VisualStudioProject>");
+			File.WriteAllText(Path.Combine(dir, "Out.vsprops"), "<VisualStudioPropertySheet Name=\"OutDir\" OutputDirectory=\"bin\"/>");
+			Assert.Equal(0, Run.Step(out string log, "MakeVSNetAction", "Filename=" + proj, "Config=Release.*", "NoBuild=1", "TargDir=out"));
+			Assert.Contains("OutputDirectory=\"out\"", File.ReadAllText(proj));
 		}
 
 		[Fact]

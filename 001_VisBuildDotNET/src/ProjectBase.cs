@@ -498,8 +498,11 @@ namespace VisBuildDotNET
 					if (val != null)
 					{
 						// After a replacement the scan starts again at the same position, so a
-						// value that holds a macro is expanded too.
+						// value that holds another macro is expanded too; one that holds its own
+						// macro is passed over, as expanding it again would never end.
 						str = str.Substring(0, start) + val.Trim('"') + str.Substring(end + 1);
+						if (val.IndexOf("$(" + name + ")", StringComparison.OrdinalIgnoreCase) >= 0)
+							start += val.Trim('"').Length;
 						continue;
 					}
 				}

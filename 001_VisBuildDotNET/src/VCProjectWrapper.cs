@@ -194,13 +194,13 @@ namespace VisBuildDotNET
 
 				// The comparison is exact, so a value that differs only in quoting or case is
 				// still rewritten.
-				if (ConfigMatches(name) && config.Attributes["OutputDirectory"].Value
+				if (ConfigMatches(name) && XmlUtils.AttrValue(config.Attributes["OutputDirectory"])
 					!= m_config.TargetDir)
 				{
 					m_logger.LogIf(builder, "Updating output directory for " +
 						name + " configuration...");
 
-					config.Attributes["OutputDirectory"].Value = m_config.TargetDir;
+					((XmlElement)config).SetAttribute("OutputDirectory", m_config.TargetDir);
 					modified = true;
 				}
 			}

@@ -74,11 +74,10 @@ namespace VisBuildDotNET
 			if (node.Attributes["Condition"] != null) {
 				string s = node.Attributes["Condition"].Value;
 				int p1 = s.LastIndexOf('\'');
-				// If the condition holds fewer than two quotes, p1 - 1 can be negative or p0
-				// becomes -1; the p1 > p0 test only guards the one-quote case. With
-				// "'$(Configuration)|$(Platform)'=='Debug|x64'" the last quoted value "Debug|x64"
-				// is returned.
-				int p0 = s.LastIndexOf('\'', p1 - 1);
+				// With no quote, or only one at the start, p0 is set to p1 and no name is cut
+				// out. With "'$(Configuration)|$(Platform)'=='Debug|x64'" the last quoted value
+				// "Debug|x64" is returned.
+				int p0 = p1 > 0 ? s.LastIndexOf('\'', p1 - 1) : p1;
 				if (p1 > p0) {
 					return s.Substring(p0 + 1, p1 - p0 - 1);
 				}
@@ -643,7 +642,7 @@ namespace VisBuildDotNET
 			XmlDocument doc = new XmlDocument(); // temporary
 			doc.Load(LocalFilename);
 			bool bChanged = false;
-			if (IsMSBuildProject(doc)) {
+			if (IsMSBuildProject(doc) || IsDotNetCoreProject(doc)) {
 				XmlNamespaceManager nsmgr = MSBuildNSMgr(doc);
 				XmlNodeList listPropNode = doc.DocumentElement.SelectNodes("msbuild:PropertyGroup[@Condition]", nsmgr);
 				foreach (XmlNode propNode in listPropNode) {
