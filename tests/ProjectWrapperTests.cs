@@ -27,7 +27,7 @@ namespace VisBuildDotNET.Tests
 			string dir = Run.Folder();
 			string proj = Path.Combine(dir, "Lib.csproj");
 			File.WriteAllText(proj, "<Project ToolsVersion=\"15.0\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n" +
-				"<PropertyGroup><AssemblyName>Lib</AssemblyName><OutputType>Library</OutputType></PropertyGroup>\n" +
+				"<PropertyGroup><AssemblyName>Lib</AssemblyName></PropertyGroup>\n" +
 				"<PropertyGroup Condition=\" '$(Configuration)|$(Platform)' == 'Debug|AnyCPU' \"><OutputPath>bin\\Debug\\</OutputPath></PropertyGroup>\n" +
 				"<PropertyGroup Condition=\" '$(Configuration)|$(Platform)' == 'Release|AnyCPU' \"><OutputPath>bin\\Release\\</OutputPath></PropertyGroup>\n" +
 				"<ItemGroup><Compile Include=\"Properties\\AssemblyInfo.cs\" /></ItemGroup></Project>");

@@ -404,9 +404,10 @@ namespace VisBuildDotNET
 			XmlNode nameNode = projNode.SelectSingleNode("msbuild:PropertyGroup[msbuild:AssemblyName]", nsmgr);
 			if (nameNode != null) {
 				sOutFile = nameNode.SelectSingleNode("msbuild:AssemblyName", nsmgr).InnerText;
-				// Assumes OutputType sits in the same PropertyGroup as AssemblyName; any type
-				// containing "exe", including "WinExe", gives ".exe".
-				string s = nameNode.SelectSingleNode("msbuild:OutputType", nsmgr).InnerText.ToLower();
+				// Looks for OutputType in the same PropertyGroup as AssemblyName; any type
+				// containing "exe", including "WinExe", gives ".exe", and none keeps ".dll".
+				XmlNode typeNode = nameNode.SelectSingleNode("msbuild:OutputType", nsmgr);
+				string s = typeNode == null ? "" : typeNode.InnerText.ToLower();
 				if (s.IndexOf("exe") >= 0)
 					sExt = ".exe";
 			}
