@@ -956,6 +956,7 @@ namespace VisBuildDotNET
             // frameworkKey and msbuildKey are used without a null check, so a machine missing
             // either registry key makes this method throw.
             object installRootValue = frameworkKey.GetValue("InstallRoot");
+            frameworkKey.Close();
             string framework = "";
             if (installRootValue != null)
             {
@@ -1001,6 +1002,7 @@ namespace VisBuildDotNET
                 {
                     RegistryKey msbuildVerKey = msbuildKey.OpenSubKey(key_name);
                     object msbuildToolsPathValue = msbuildVerKey.GetValue("MSBuildToolsPath");
+                    msbuildVerKey.Close();
                     if (msbuildToolsPathValue != null)
                     {
                         string toolsPath = (string)msbuildToolsPathValue;
@@ -1013,6 +1015,7 @@ namespace VisBuildDotNET
                     }
                 }
             }
+            msbuildKey.Close();
 
             // use the MSBuild set in the options if it is VS 2017 or later
             string overridePath2017 = "";

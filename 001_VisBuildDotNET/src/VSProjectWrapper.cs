@@ -528,7 +528,7 @@ namespace VisBuildDotNET
 					XmlNode configExtNode = node.SelectSingleNode("msbuild:TargetExt", nsmgr);
 					string sExts = sExt;
 					if (configExtNode != null)
-						sExt = sExts = configExtNode.InnerText;
+						sExts = configExtNode.InnerText;
 
 					// special handling for output file
 
