@@ -28,7 +28,7 @@ namespace VisBuildSvr.Interop
 	//* Builder Interface
 	//************************************************************************
 	[Guid("BD852021-F33B-4BE1-9E83-C00462EC9573")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface Builder
 	{
@@ -81,7 +81,7 @@ namespace VisBuildSvr.Interop
 	//* Application Interface
 	//************************************************************************
 	[Guid("5049C4FC-A174-4568-BFC9-63091432E72E")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface Application
 	{
@@ -95,7 +95,7 @@ namespace VisBuildSvr.Interop
 	}
 
 	[Guid("69D257CA-EDCC-449C-A2CD-6317B9679C44")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface IMacroTypes
 	{
@@ -110,7 +110,7 @@ namespace VisBuildSvr.Interop
 	}
 
 	[Guid("9F756F25-F6DC-46B0-A6A6-F67EF107417B")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface IMacros
 	{
@@ -123,7 +123,7 @@ namespace VisBuildSvr.Interop
 	}
 
 	[Guid("DEBC6C78-AD49-43AA-AFEE-10DBC3715F57")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface IOptions
 	{
@@ -141,14 +141,14 @@ namespace VisBuildSvr.Interop
 	}
 
 	[Guid("5BF207A9-4985-44D9-A015-49FDB0855660")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface IMacro
 	{
 	}
 
 	[Guid("8CDEDEF8-5FF3-495F-A574-7AC63075E509")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface IProject
 	{
@@ -158,7 +158,7 @@ namespace VisBuildSvr.Interop
 	//* ICustomAction Interface: implemented by a step action, called by the host
 	//************************************************************************
 	[Guid("255899C5-C8E0-40DF-B5E9-78BC3ED1CE50")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface ICustomAction
 	{
@@ -171,7 +171,7 @@ namespace VisBuildSvr.Interop
 	//* ILogger Interface and the logger classes' own interfaces
 	//************************************************************************
 	[Guid("CA016647-2941-4C1C-B535-843558D38506")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface ILogger
 	{

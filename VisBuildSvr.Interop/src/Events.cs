@@ -9,7 +9,7 @@ namespace VisBuildSvr.Interop
 	//* connection point container for.
 	//************************************************************************
 	[Guid("52DE6381-B5A2-432E-8828-FFDE06D59B1F")]
-	[TypeLibType((System.Int16)4096)]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface ApplicationEvents
 	{
@@ -40,7 +40,7 @@ namespace VisBuildSvr.Interop
 	}
 
 	[Guid("D0A204F9-6DDD-4F18-8497-3611610C9FDC")]
-	[TypeLibType((System.Int16)4096)]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface BuilderEvents
 	{
@@ -74,7 +74,7 @@ namespace VisBuildSvr.Interop
 	//* ComEventInterface attribute.
 	//************************************************************************
 	[ComEventInterface(typeof(ApplicationEvents), typeof(ApplicationEvents_EventProvider))]
-	[TypeLibType((System.Int16)16)]
+	[TypeLibType(TypeLibTypeFlags.FHidden)]
 	[ComVisible(false)]
 	public interface ApplicationEvents_Event
 	{
@@ -93,7 +93,7 @@ namespace VisBuildSvr.Interop
 	}
 
 	[ComEventInterface(typeof(BuilderEvents), typeof(BuilderEvents_EventProvider))]
-	[TypeLibType((System.Int16)16)]
+	[TypeLibType(TypeLibTypeFlags.FHidden)]
 	[ComVisible(false)]
 	public interface BuilderEvents_Event
 	{

@@ -48,11 +48,11 @@ namespace VisBuildSvr.Interop
 	}
 
 	/// <summary>
-	/// Type library flag 16 is applied to this enum and to ModificationTypeEnum but not to the
-	/// other enums here.
+	/// The type library hides this enum and ModificationTypeEnum but not the other enums
+	/// here.
 	/// </summary>
 	[Guid("CD921FA0-6864-473A-A26D-779E9052EF88")]
-	[TypeLibType((System.Int16)16)]
+	[TypeLibType(TypeLibTypeFlags.FHidden)]
 	public enum MacroFilterEnum
 	{
 		vbldMacroFilterEnvVar	= 0,
@@ -116,7 +116,7 @@ namespace VisBuildSvr.Interop
 	}
 
 	[Guid("DBD988B6-EC4C-4239-8098-B230785E23BB")]
-	[TypeLibType((System.Int16)16)]
+	[TypeLibType(TypeLibTypeFlags.FHidden)]
 	public enum ModificationTypeEnum
 	{
 		/// <summary>
@@ -134,7 +134,7 @@ namespace VisBuildSvr.Interop
 	//* IStep Interface
 	//************************************************************************
 	[Guid("539D94F9-2D07-4367-A63A-376762C12B8B")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface IStep
 	{
@@ -376,15 +376,14 @@ namespace VisBuildSvr.Interop
       object get_PropertyEx([In] [MarshalAs(UnmanagedType.BStr)] string Name, [In] short vartype);
 
       /// <summary>
-      /// Reads a property through the given Builder object; the optional vartype defaults to 8,
-      /// which in COM VARIANT numbering is VT_BSTR, so the value is returned as a string unless
-      /// another type is asked for.
+      /// Reads a property through the given Builder object; the optional vartype defaults to
+      /// VT_BSTR, so the value is returned as a string unless another type is asked for.
       /// </summary>
       [MethodImpl(MethodImplOptions.InternalCall)]
       [SpecialName]
       [return: MarshalAs(UnmanagedType.Struct)]
       [DispId(1610743849)]
-      object get_ExpProperty([In] [MarshalAs(UnmanagedType.Interface)] Builder buildObj, [In] [MarshalAs(UnmanagedType.BStr)] string Name, [In] short vartype = 8);
+      object get_ExpProperty([In] [MarshalAs(UnmanagedType.Interface)] Builder buildObj, [In] [MarshalAs(UnmanagedType.BStr)] string Name, [In] short vartype = (short)VarEnum.VT_BSTR);
       
       /// <summary>
       /// Read-only VARIANT; its content type is not fixed by this declaration.
@@ -512,7 +511,7 @@ namespace VisBuildSvr.Interop
    //* ISteps Interface
    //************************************************************************
 	[Guid("BD7BB949-3100-4EBC-8BFA-7CA673AFE470")]
-	[TypeLibType((System.Int16)4288)]
+	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
 	public interface ISteps : IEnumerable
 	{
@@ -542,7 +541,7 @@ namespace VisBuildSvr.Interop
 
       // Queries the encryption level of the project and its steps.
       [DispId(1610743813)]
-      EncryptionLevelEnum Encryption{[TypeLibFunc((System.Int16)64)] get;}
+      EncryptionLevelEnum Encryption{[TypeLibFunc(TypeLibFuncFlags.FHidden)] get;}
 
       // Returns the Step object at the specified index in the steps collection.
       [DispId(0)]
@@ -563,14 +562,14 @@ namespace VisBuildSvr.Interop
       // Returns an enumerator for the step collection.
       [MethodImpl(MethodImplOptions.InternalCall)]
       [DispId(-4)]
-      [TypeLibFunc((System.Int16)1)]
+      [TypeLibFunc(TypeLibFuncFlags.FRestricted)]
       [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
       new System.Collections.IEnumerator GetEnumerator();
 
       // Inserts steps from an XML string into the steps collection at the specified index and indent level.
       [MethodImpl(MethodImplOptions.InternalCall)]
       [DispId(1610743817)]
-      [TypeLibFunc((System.Int16)64)]
+      [TypeLibFunc(TypeLibFuncFlags.FHidden)]
       int InsertXML([In] [MarshalAs(UnmanagedType.BStr)] string xmlstr, [In] int Index, [In] int Indent);
 
       // Returns whether the session steps have been modified since the last load or save.
