@@ -92,10 +92,8 @@ namespace VisBuildSvr.Interop
 		/// </summary>
 		private void Init()
 		{
-			System.Runtime.InteropServices.ComTypes.IConnectionPoint cp = null;
-			Guid tmp = new Guid(0x52DE6381, unchecked((short)0xB5A2), 0x432E, new byte[] { 0x88, 0x28, 0xFF, 0xDE, 0x06, 0xD5, 0x9B, 0x1F });
-			m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out cp);
-			m_ConnectionPoint = cp;
+			Guid iid = typeof(ApplicationEvents).GUID;
+			m_ConnectionPointContainer.FindConnectionPoint(ref iid, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 

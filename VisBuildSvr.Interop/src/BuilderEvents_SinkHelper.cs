@@ -83,10 +83,8 @@ namespace VisBuildSvr.Interop
 		/// </summary>
 		private void Init()
 		{
-			System.Runtime.InteropServices.ComTypes.IConnectionPoint cp = null;
-			Guid tmp = new Guid(unchecked((int)0xD0A204F9), 0x6DDD, 0x4F18, new byte[] { 0x84, 0x97, 0x36, 0x11, 0x61, 0x0C, 0x9F, 0xDC });
-			m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out cp);
-			m_ConnectionPoint = cp;
+			Guid iid = typeof(BuilderEvents).GUID;
+			m_ConnectionPointContainer.FindConnectionPoint(ref iid, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 
