@@ -39,7 +39,6 @@ namespace VisBuildDotNET
 			{
 				// Assumes every Configuration has a Name with text; a missing one throws.
 				string szName = node.SelectSingleNode("Name").FirstChild.Value;
-				XmlNode szOptional = node.SelectSingleNode("Name");
 				XmlNode platform = node.SelectSingleNode("Platform");
 				// Configuration names take the "Name|Platform" form when a platform is given,
 				// otherwise just the name; no output file is recorded.
