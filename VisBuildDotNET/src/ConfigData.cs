@@ -200,15 +200,14 @@ namespace VisBuildDotNET
 		// MaxCPUCount.
 		public string MaxCPU { get { return m_maxCPU; } }
 
-		// Build type.
+		/// <summary>
+		/// Build type. The values must keep the integer order used by the buildType constructor
+		/// argument, which is cast directly.
+		/// </summary>
 		public enum BuildTypeEnum
 		{
 			Build,
 			Rebuild,
-			/// <summary>
-			/// The values must keep the integer order used by the buildType constructor argument,
-			/// which is cast directly.
-			/// </summary>
 			Clean,
 			Deploy,
 			Upgrade,

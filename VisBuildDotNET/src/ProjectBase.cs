@@ -361,7 +361,7 @@ namespace VisBuildDotNET
 			}
 		}
 		
-		// IPropBase
+		// IProjBase
 		public virtual string GetFileVersion()
 		{
 			// A version set explicitly wins. Otherwise resource files are checked before
