@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using VisBuildSvr.Interop;
 using System.Runtime.InteropServices;
-using VariantType = System.Runtime.InteropServices.VarEnum;
 
 namespace VisBuildDotNET
 {
@@ -77,11 +76,11 @@ namespace VisBuildDotNET
 		{
 			// The version text is read only for the user-chosen selection. Otherwise it stays
 			// empty.
-			int versionSel = (int)step.get_ExpProperty(builder, "VersionSel", (short)VariantType.VT_I4);
-			string version = (versionSel == (int)VersionSel.vsUser ? (string)step.get_ExpProperty(builder, "Version", (short)VariantType.VT_BSTR) : "");
+			int versionSel = (int)step.get_ExpProperty(builder, "VersionSel", (short)VarEnum.VT_I4);
+			string version = (versionSel == (int)VersionSel.vsUser ? (string)step.get_ExpProperty(builder, "Version", (short)VarEnum.VT_BSTR) : "");
 			
-			int baseAddrSel = (int)step.get_ExpProperty(builder, "BaseSel", (short)VariantType.VT_I4);
-			string baseAddr = (baseAddrSel == (int)BaseAddressSel.baUser ? (string)step.get_ExpProperty(builder, "BaseAddr", (short)VariantType.VT_BSTR) : "");
+			int baseAddrSel = (int)step.get_ExpProperty(builder, "BaseSel", (short)VarEnum.VT_I4);
+			string baseAddr = (baseAddrSel == (int)BaseAddressSel.baUser ? (string)step.get_ExpProperty(builder, "BaseAddr", (short)VarEnum.VT_BSTR) : "");
 			
 			string[] dllProps = new string[ConfigData.MAXPROPS];
 			bool anyProps = false;
@@ -89,43 +88,43 @@ namespace VisBuildDotNET
 			{
 				// Each slot in dllProps keeps the index of its property. A slot that is switched
 				// off stays null, and later code relies on that to skip it.
-				bool propOn = (bool)step.get_ExpProperty(builder, "PropertyOn" + i, (short)VariantType.VT_BOOL);
+				bool propOn = (bool)step.get_ExpProperty(builder, "PropertyOn" + i, (short)VarEnum.VT_BOOL);
 				if (propOn)
-					dllProps[i] = (string)step.get_ExpProperty(builder, "Property" + i, (short)VariantType.VT_BSTR);
+					dllProps[i] = (string)step.get_ExpProperty(builder, "Property" + i, (short)VarEnum.VT_BSTR);
 				if (propOn)
 					anyProps = true;
 			}
 
 			// A negative force value is treated the same as its positive, for example -2 becomes
 			// 2.
-			int force = Math.Abs((int)step.get_ExpProperty(builder, "Force", (short)VariantType.VT_I4));
+			int force = Math.Abs((int)step.get_ExpProperty(builder, "Force", (short)VarEnum.VT_I4));
 			
 			return new ConfigData(
-				(string)step.get_ExpProperty(builder, "Filename", (short)VariantType.VT_BSTR),
-				(string)step.get_ExpProperty(builder, "Config", (short)VariantType.VT_BSTR),
-				(bool)step.get_ExpProperty(builder, "NoBuild", (short)VariantType.VT_BOOL),
+				(string)step.get_ExpProperty(builder, "Filename", (short)VarEnum.VT_BSTR),
+				(string)step.get_ExpProperty(builder, "Config", (short)VarEnum.VT_BSTR),
+				(bool)step.get_ExpProperty(builder, "NoBuild", (short)VarEnum.VT_BOOL),
 				force,
-				(bool)step.get_ExpProperty(builder, "Attr", (short)VariantType.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "Attr", (short)VarEnum.VT_BOOL),
 				baseAddrSel != (int)BaseAddressSel.baNone,
 				baseAddr,
-				(string)step.get_ExpProperty(builder, "Options", (short)VariantType.VT_BSTR),
-				(string)step.get_ExpProperty(builder, "Location", (short)VariantType.VT_BSTR),
+				(string)step.get_ExpProperty(builder, "Options", (short)VarEnum.VT_BSTR),
+				(string)step.get_ExpProperty(builder, "Location", (short)VarEnum.VT_BSTR),
 				versionSel == (int)VersionSel.vsConfig,
 				version,
 				versionSel == (int)VersionSel.vsUser,
-				(bool)step.get_ExpProperty(builder, "ProdVer", (short)VariantType.VT_BOOL),
-				(bool)step.get_ExpProperty(builder, "FileVer", (short)VariantType.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "ProdVer", (short)VarEnum.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "FileVer", (short)VarEnum.VT_BOOL),
 				anyProps ? dllProps : null,
-				(bool)step.get_ExpProperty(builder, "ShowCmd", (short)VariantType.VT_BOOL),
-				(bool)step.get_ExpProperty(builder, "AssemblyVer", (short)VariantType.VT_BOOL),
-				(bool)step.get_ExpProperty(builder, "IncrBuildNum", (short)VariantType.VT_BOOL),
-				(bool)step.get_ExpProperty(builder, "PostProcess", (short)VariantType.VT_BOOL),
-				(bool)step.get_ExpProperty(builder, "ReadOnly", (short)VariantType.VT_BOOL),
-				(bool)step.get_ExpProperty(builder, "ParseOutput", (short)VariantType.VT_BOOL),
-				(string)step.get_ExpProperty(builder, "TargDir", (short)VariantType.VT_BSTR),
-				(int)step.get_ExpProperty(builder, "LogLevel", (short)VariantType.VT_I4),
-				(bool)step.get_ExpProperty(builder, "ProjFlag", (short)VariantType.VT_BOOL),
-				(string)step.get_ExpProperty(builder, "MaxCPU", (short)VariantType.VT_BSTR)
+				(bool)step.get_ExpProperty(builder, "ShowCmd", (short)VarEnum.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "AssemblyVer", (short)VarEnum.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "IncrBuildNum", (short)VarEnum.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "PostProcess", (short)VarEnum.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "ReadOnly", (short)VarEnum.VT_BOOL),
+				(bool)step.get_ExpProperty(builder, "ParseOutput", (short)VarEnum.VT_BOOL),
+				(string)step.get_ExpProperty(builder, "TargDir", (short)VarEnum.VT_BSTR),
+				(int)step.get_ExpProperty(builder, "LogLevel", (short)VarEnum.VT_I4),
+				(bool)step.get_ExpProperty(builder, "ProjFlag", (short)VarEnum.VT_BOOL),
+				(string)step.get_ExpProperty(builder, "MaxCPU", (short)VarEnum.VT_BSTR)
 			);
 		}
 		#endregion // Private helpers
