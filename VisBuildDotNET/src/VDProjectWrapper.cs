@@ -27,8 +27,8 @@ namespace VisBuildDotNET
 
 		#region "Protected Members"
 		/// <summary>
-		/// Group 1 and group 3 keep the text around the value so replacement rewrites only the
-		/// version after "8:".
+		/// The two unnamed groups, $1 and $2 in a replacement, keep the text around the value so
+		/// replacement rewrites only the version after "8:".
 		/// </summary>
 		private const string VER_EXPR = @"(\s*""ProductVersion""\s*=\s*""8:)(?<val>[^""]+)(""\s*)";
 		
